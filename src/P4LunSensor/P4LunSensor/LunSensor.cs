@@ -19,7 +19,7 @@ namespace Paessler
         Prtg prtg;
 
         // Config Arguments
-        Config config = Config.Instance;
+        Config.Config config = Config.Config.Instance;
 
         config.Items.Add(
             new ConfigItem(

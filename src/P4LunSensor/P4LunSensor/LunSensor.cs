@@ -191,9 +191,9 @@ namespace Paessler
                 ulong size_total = Utils.Convert<ulong>(data["size"], "size");
                 ulong size_used = Utils.Convert<ulong>(data["size-used"], "size_used");
                 double size = ((1.0 - (double)size_used / size_total) * 100);
-                ulong bytes_avaialable = (size_total - size_used);
+                ulong bytes_available = (size_total - size_used);
 
-                prtg.Results.Add(new Result("Bytes free", bytes_avaialable)
+                prtg.Results.Add(new Result("Bytes free", bytes_available)
                 {
                     Unit = UnitType.BytesDisk,
                     DecimalMode = DecimalModeType.Auto
